@@ -1,0 +1,36 @@
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using ElteNo.rbstats.Services;
+using ElteNo.rbstats.IoC;
+using Unity;
+
+namespace ElteNo.rbstats.Commands
+{
+    [Transaction(TransactionMode.Manual)]
+    [Regeneration(RegenerationOption.Manual)]
+    public class GetStatsInfoCommand : IExternalCommand, IExternalCommandAvailability
+    {
+        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+        {
+            UIApplication uiapp = commandData.Application;
+            UIDocument uidoc = uiapp.ActiveUIDocument;
+            Document doc = uidoc.Document;
+            IRbStatsCommandFacade command = RbstatsIoСContainer.Instance.Resolve<IRbStatsCommandFacade>();
+            return command.GetStatsInfoExecute(commandData,ref message, elements);
+        }
+        public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories)
+        {
+            UIDocument uidoc = applicationData.ActiveUIDocument;
+            if (uidoc == null)
+            {
+                return false;
+            }
+            else
+            {
+                return true;
+            }
+
+        }
+    }
+}

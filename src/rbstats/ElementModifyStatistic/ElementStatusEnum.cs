@@ -1,0 +1,9 @@
+namespace ElteNo.rbstats.ElementModifyStatistic
+{
+	public enum ElementStatusEnum
+	{
+		Add,
+		Modify,
+		Delete
+	}
+}
