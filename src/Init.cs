@@ -14,7 +14,7 @@ using ElteNo.rbstats.Commands;
 using ElteNo.rbstats.DynamicModelUpdaters;
 using ElteNo.rbstats.ElementModifyStatistic;
 using ElteNo.rbstats.helpers;
-using ElteNo.UIHelpers.UpdateUI;
+using CheckRSCommand = ElteNo.checkRs.Commands.CheckRSCommand;
 
 namespace ElteNo
 {

@@ -1,8 +1,6 @@
 using Autodesk.Revit.UI;
 using MpLibGeneralRevit;
 using Newtonsoft.Json;
-using ElteNo.rbstats.Settings;
-using ElteNo.users2.UserInfo;
 using System;
 using System.Collections.Generic;
 using System.IO.Compression;

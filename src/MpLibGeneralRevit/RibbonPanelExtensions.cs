@@ -27,9 +27,11 @@ namespace MpLibGeneralRevit
         {
             return new MpTab(ribbon, name);
         }
-        public static MpPanel Panel(this MpTab tab, string name, bool isVisibleInFamily = true)
+        public static MpPanel Panel(this MpTab tab, string name, bool isVisibleInFamily = true, bool hiddenPanelTitle = false)
         {
-            return new MpPanel(tab, name, isVisibleInFamily);
+            var panel = new MpPanel(tab, name, isVisibleInFamily);
+            if (hiddenPanelTitle) panel.ribbonPanel.Title = "";
+            return panel;
         }
     }
 

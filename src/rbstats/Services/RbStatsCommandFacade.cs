@@ -4,7 +4,7 @@ using Autodesk.Revit.DB;
 using ElteNo.rbstats.views;
 using ElteNo.rbstats.viewmodels;
 using ElteNo.rbstats.helpers;
-using static ElteNo.rbstats.ElementModifyStatistic;
+using ElteNo.rbstats.ElementModifyStatistic;
 using ElteNo.Helpers;
 using System;
 using System.Collections.Generic;

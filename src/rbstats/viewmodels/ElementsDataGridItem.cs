@@ -1,6 +1,6 @@
 using System.IO;
 using System.Linq;
-using static ElteNo.rbstats.ElementModifyStatistic;
+using ElteNo.rbstats.ElementModifyStatistic;
 
 namespace ElteNo.rbstats.viewmodels
 {
