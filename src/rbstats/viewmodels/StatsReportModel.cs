@@ -391,11 +391,11 @@ namespace ElteNo.rbstats.viewmodels
                 return true;
             if (input == null)
                 return false;
-            var pattern = "^*" + Regex.Escape(filter) + "*"
+            var pattern = "^.*" + Regex.Escape(filter)
                                                     .Replace("\\*", ".*")
                                                     .Replace("\\?", ".")
                                                     .Replace("\\#", "\\d")
-                       + "$";
+                       + ".*$";
             var regex = new Regex(pattern, RegexOptions.IgnoreCase);
             return regex.IsMatch(input);
         }

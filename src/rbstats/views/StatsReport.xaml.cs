@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
+using System.Windows.Controls;
 using ElteNo.rbstats.ElementModifyStatistic;
 using ElteNo.rbstats.viewmodels;
 using System.Diagnostics;
@@ -24,24 +26,41 @@ namespace ElteNo.rbstats.views
             object sender,
             System.Windows.Controls.SelectionChangedEventArgs e)
         {
+            // The combo's text follows its selection only after this event.
+            var comboBox = (ComboBox)sender;
+            if (e.AddedItems.Count > 0)
+                comboBox.Text = (string)e.AddedItems[0];
+            FilterChanged(comboBox);
         }
 
         private void Filter_LostFocus(
             object sender,
             RoutedEventArgs e)
         {
+            FilterChanged((ComboBox)sender);
+        }
+
+        private void FilterChanged(ComboBox comboBox)
+        {
+            Model.ApplyFilters();
+            ((Label)FindName("lb" + comboBox.Name.Substring(2) + "PlaceHolder")).Visibility =
+                string.IsNullOrEmpty(comboBox.Text) ? Visibility.Visible : Visibility.Hidden;
         }
 
         private void dtTimeStampFrom_SelectedDateChanged(
             object sender,
             System.Windows.Controls.SelectionChangedEventArgs e)
         {
+            Model.TimeStampFromFilter = dtTimeStampFrom.SelectedDate?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            Model.ApplyFilters();
         }
 
         private void dtTimeStampTo_SelectedDateChanged(
             object sender,
             System.Windows.Controls.SelectionChangedEventArgs e)
         {
+            Model.TimeStampToFilter = dtTimeStampTo.SelectedDate?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            Model.ApplyFilters();
         }
 
         private void dtTimeStampFrom_DateValidationError(
