@@ -55,7 +55,7 @@ namespace RbStatsServer
                     break;
                 case ("POST", "/getDate") when body == query["key"] + query["hk"]:
                     DateTime start = Parse(query["dtstart"]), end = Parse(query["dtend"]);
-                    var found = Records.Where(r => Parse((string)r["TimeStamp"]) >= start && Parse((string)r["TimeStamp"]) <= end).ToList();
+                    var found = Records.Where(r => Parse((string)r["TimeStamp"]) is var time && time >= start && time <= end).ToList();
                     var zipped = new MemoryStream();
                     using (var zip = new ZipArchive(zipped, ZipArchiveMode.Create))
                     using (var data = new StreamWriter(zip.CreateEntry("data").Open()))
