@@ -50,12 +50,13 @@ namespace ElteNo
         public async Task RaiseAsync(Func<UIApplication, T> func)
         {
             _func = _func == null ? func : (_func += func);
-            _externalEvent.Raise();
-
             if (_resultTask == null)
                 _resultTask = new TaskCompletionSource<T>();
+            var resultTask = _resultTask;
 
-            await _resultTask.Task;
+            _externalEvent.Raise();
+
+            await resultTask.Task;
         }
     }
 }

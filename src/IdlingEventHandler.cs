@@ -26,7 +26,7 @@ namespace ElteNo
             app.Idling -= HandleIdling;
             try
             {
-                _action(app);
+                _action?.Invoke(app);
             }
             finally
             {

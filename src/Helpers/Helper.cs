@@ -29,7 +29,7 @@ namespace ElteNo.Helpers
             string programId = "rbim";
             string mess = $"{programId}::{Environment.NewLine}{message} {Environment.NewLine}{Environment.UserDomainName}:{Environment.UserName}:{Environment.MachineName}";
             string url = $"https://api.telegram.org/bot{tgBotId}/sendMessage?chat_id={tgChatId}&text={Uri.EscapeDataString(mess)}";
-            HttpClient cl = new HttpClient();
+            using HttpClient cl = new HttpClient();
             HttpResponseMessage response = await cl.GetAsync(url);
 
         }
@@ -37,7 +37,13 @@ namespace ElteNo.Helpers
         {
             string mess = $"ex.Message={ex.Message}{Environment.NewLine}ex.StackTrace={ex.StackTrace}{Environment.NewLine}ex.InnerException={ex.InnerException}{Environment.NewLine}ex.InnerException?.Message={ex.InnerException?.Message} {Environment.NewLine}{Environment.UserDomainName}:{Environment.UserName}:{Environment.MachineName}";
  
-           await SendTgLog(mess);
+            try
+            {
+                await SendTgLog(mess);
+            }
+            catch
+            {
+            }
 
         }
         public static List<string> SelectStringsByUser(List<string> strs, string title = "PLUGINS.EXAMPLE",
@@ -45,7 +51,7 @@ namespace ElteNo.Helpers
             List<string> checkedStrs = null)
         {
 
-            var items = strs.Select(s => new SelectStringWin.StringItem() { Name = s, IsChecked = false }).Distinct().ToList();
+            var items = strs.Distinct().Select(s => new SelectStringWin.StringItem() { Name = s, IsChecked = false }).ToList();
             if (checkedStrs != null && checkedStrs.Count() > 0)
             {
                 items.Where(s => checkedStrs.Contains(s.Name)).ToList().ForEach(s => s.IsChecked = true);
@@ -103,7 +109,7 @@ namespace ElteNo.Helpers
         public static double GetPingTime(string host)
         {
             int[] bufers = new int[] { 32, 64, 128, 32, 64, 128, 32, 64, 128, 32, 64, 128, 32, 64, 128, 32, 64, 128, 32, 64, 128, 32, 64, 128, 32, 64, 128, 32, 64, 128 };  //размер буфера на пинг
-            Ping pingSender = new Ping();
+            using Ping pingSender = new Ping();
             List<long> times = new List<long>();
             foreach (int buferSize in bufers)
             {
@@ -118,7 +124,7 @@ namespace ElteNo.Helpers
                 }
                 catch { }
             }
-            return times.Average();
+            return times.DefaultIfEmpty().Average();
         }
 
         /// <summary>

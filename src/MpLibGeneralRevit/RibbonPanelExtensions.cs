@@ -313,7 +313,7 @@ namespace MpLibGeneralRevit
         public RibbonItem ribbonItem;
         /// <summary>
         /// Creation data built before the item exists; stacks, pull-downs and split buttons read it
-        /// to add the button, while ribbonItem is assigned by MpPushButton.AddToPanel.
+        /// to add the button, while ribbonItem is assigned to the item that adding it returns.
         /// </summary>
         public RibbonItemData ribbonItemData;
 
@@ -486,13 +486,18 @@ namespace MpLibGeneralRevit
             if (ribbonItems.Count() == 1) return Panel;
             if (ribbonItems.Count() == 2)
             {
-                Panel.ribbonPanel.AddStackedItems(ribbonItems.ElementAt(0).ribbonItemData, ribbonItems.ElementAt(1).ribbonItemData);
+                var stackedItems = Panel.ribbonPanel.AddStackedItems(ribbonItems.ElementAt(0).ribbonItemData, ribbonItems.ElementAt(1).ribbonItemData);
+                ribbonItems.ElementAt(0).ribbonItem = stackedItems[0];
+                ribbonItems.ElementAt(1).ribbonItem = stackedItems[1];
                 ribbonItems.ElementAt(0).SetVisible();
                 ribbonItems.ElementAt(1).SetVisible();
             }
             if (ribbonItems.Count() == 3)
             {
-                Panel.ribbonPanel.AddStackedItems(ribbonItems.ElementAt(0).ribbonItemData, ribbonItems.ElementAt(1).ribbonItemData, ribbonItems.ElementAt(2).ribbonItemData);
+                var stackedItems = Panel.ribbonPanel.AddStackedItems(ribbonItems.ElementAt(0).ribbonItemData, ribbonItems.ElementAt(1).ribbonItemData, ribbonItems.ElementAt(2).ribbonItemData);
+                ribbonItems.ElementAt(0).ribbonItem = stackedItems[0];
+                ribbonItems.ElementAt(1).ribbonItem = stackedItems[1];
+                ribbonItems.ElementAt(2).ribbonItem = stackedItems[2];
                 ribbonItems.ElementAt(0).SetVisible();
                 ribbonItems.ElementAt(1).SetVisible();
                 ribbonItems.ElementAt(2).SetVisible();
@@ -580,6 +585,7 @@ namespace MpLibGeneralRevit
                 this.ContextualHelp));
             PulldownButton pullDownButton =
                 Panel.ribbonPanel.AddItem(pullDownButtonData) as Autodesk.Revit.UI.PulldownButton;
+            ribbonItem = pullDownButton;
             for (var i = 0; i < this.PushButtons.Count(); i++)
             {
                 // Contains makes repeated separator calls at the same position yield one
@@ -589,7 +595,7 @@ namespace MpLibGeneralRevit
                     pullDownButton.AddSeparator();
                 }
                 var button = PushButtons.ElementAt(i);
-                pullDownButton.AddPushButton(button.ribbonItemData as PushButtonData);
+                button.ribbonItem = pullDownButton.AddPushButton(button.ribbonItemData as PushButtonData);
                 button.SetVisible();
             }
             SetVisible();
@@ -665,9 +671,10 @@ namespace MpLibGeneralRevit
                 this.ContextualHelp));
             SplitButton splitButton =
                 Panel.ribbonPanel.AddItem(splitButtonData) as Autodesk.Revit.UI.SplitButton;            
+            ribbonItem = splitButton;
             foreach (var button in this.PushButtons)
             {
-                splitButton.AddPushButton(button.ribbonItemData as PushButtonData);
+                button.ribbonItem = splitButton.AddPushButton(button.ribbonItemData as PushButtonData);
                 button.SetVisible();
             }
             SetVisible();

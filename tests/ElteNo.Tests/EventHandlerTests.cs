@@ -53,5 +53,11 @@ public class EventHandlerTests
         session.Idle();
         session.Idle();
         Assert.Equal(1, runs);
+
+        // Cancelled by another handler after Execute has subscribed, before the idle event fires.
+        IdlingEventHandler.Instance.Raise(_ => runs++);
+        ActionEventHandler.Instance.Raise(_ => IdlingEventHandler.Instance.Cancel());
+        session.Idle();
+        Assert.Equal(1, runs);
     }
 }

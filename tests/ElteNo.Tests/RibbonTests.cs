@@ -34,6 +34,21 @@ public class RibbonTests
     }
 
     [Fact]
+    public void StackedButtonsNotVisibleInFamiliesHideOnAFamilyView()
+    {
+        using var addIn = new HostedAddIn();
+        var panel = new MpPanel(new MpTab(new MpRibbon(addIn.Application), "ElteNo"), "Проект");
+        // Filled as AddPushButton fills them, without the WPF images.
+        MpRibbonItem Button(string name) => new() { Panel = panel, ribbonItemData = new Autodesk.Revit.UI.PushButtonData(name, name, "", "") };
+        var stack = panel.StackPushButton();
+        (stack.RibbonItem1, stack.RibbonItem2) = (Button("a"), Button("b"));
+
+        stack.AddToPanel();
+        addIn.Session.OpenDocument("/families/Door.rfa");
+        Assert.All(panel.ribbonPanel.GetItems(), item => Assert.False(item.Visible));
+    }
+
+    [Fact]
     public void CopyPanelToModifyTabPutsACopyWithTheSameItemsOnTheModifyTab()
     {
         using var addIn = new HostedAddIn();

@@ -51,6 +51,15 @@ public class StartTests
 
         Assert.Equal(Result.Cancelled, addIn.Run<checkRs.Commands.CheckRSCommand>(out _));
         Assert.Contains("Файл rsn.ini отсутствует", addIn.Output);
+        // The older command class runs the same server test.
+        Assert.Equal(Result.Cancelled, addIn.Run<CheckRSCommand>(out var message));
+        Assert.Equal(("", 2), (message, addIn.Output.Split("Файл rsn.ini отсутствует").Length - 1));
+    }
+
+    [Fact]
+    public void PingTimeOfAHostThatNeverAnswersIsZero()
+    {
+        Assert.Equal(0, Helper.GetPingTime("invalid.invalid"));
     }
 
     [Fact]

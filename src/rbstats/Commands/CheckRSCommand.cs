@@ -16,7 +16,7 @@ namespace ElteNo.rbstats.Commands
         {
             var doc = commandData.Application.ActiveUIDocument.Document;
 
-            return RbstatsIoСContainer.Instance.Resolve<IRbStatsCommandFacade>().FindLastExecute(commandData, ref message, elements);
+            return new checkRs.Commands.CheckRSCommand().Execute(commandData, ref message, elements);
         }
 
         public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories)

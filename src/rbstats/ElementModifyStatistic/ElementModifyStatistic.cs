@@ -184,7 +184,7 @@ namespace ElteNo.rbstats.ElementModifyStatistic
                 startInfo.ArgumentList.Add($"-file={itemPath}");
                 startInfo.ArgumentList.Add($"-server={url}");
 
-                Process proc = System.Diagnostics.Process.Start(startInfo);
+                using Process proc = System.Diagnostics.Process.Start(startInfo);
                 Thread.Sleep(1000);
             }
         }

@@ -279,8 +279,15 @@ namespace ElteNo.rbstats.Services
             var serverAddress = "http://" + modelPath.Substring(6).Split('/').FirstOrDefault() + ":8080/add";
             using (HttpClient client = new HttpClient())
             {
-                var response = client.GetAsync(serverAddress).Result;
-                if (!(response.StatusCode == HttpStatusCode.BadRequest))
+                try
+                {
+                    var response = client.GetAsync(serverAddress).Result;
+                    if (!(response.StatusCode == HttpStatusCode.BadRequest))
+                    {
+                        return "Модель не c сервера ELTENO.RU";
+                    }
+                }
+                catch (AggregateException)
                 {
                     return "Модель не c сервера ELTENO.RU";
                 }
