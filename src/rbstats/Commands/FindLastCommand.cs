@@ -16,7 +16,7 @@ namespace ElteNo.rbstats.Commands
             UIApplication uiapp = commandData.Application;
             UIDocument uidoc = uiapp.ActiveUIDocument;
             Document doc = uidoc.Document;
-            IRbStatsCommandFacade command = RbstatsIoСContainer.Instance.Resolve<IRbStatsCommandFacade>();
+            IRbStatsCommandFacade command = RbstatsIoCContainer.Instance.Resolve<IRbStatsCommandFacade>();
             return command.FindLastExecute(commandData, ref message, elements);
         }
         public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories)

@@ -4,11 +4,11 @@ using Unity;
 
 namespace ElteNo.rbstats.IoC
 {
-    internal class RbstatsIoСContainer
+    internal class RbstatsIoCContainer
     {
-        public static readonly RbstatsIoСContainer Instance = new Lazy<RbstatsIoСContainer>(() => new RbstatsIoСContainer()).Value;
+        public static readonly RbstatsIoCContainer Instance = new Lazy<RbstatsIoCContainer>(() => new RbstatsIoCContainer()).Value;
 
-        private RbstatsIoСContainer()
+        private RbstatsIoCContainer()
         {
             container = new UnityContainer();
             SetupContainer();
