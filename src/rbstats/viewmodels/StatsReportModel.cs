@@ -32,9 +32,9 @@ namespace ElteNo.rbstats.viewmodels
             ElementTypeUnique = ElementsDataGridItemsFull.Select(s => s.ElementType).Distinct().OrderBy(s => s).ToList();
             ElementStatusUnique = ElementsDataGridItemsFull.Select(s => s.ElementStatus).Distinct().OrderBy(s => s).ToList();
 
-            CsvExportCommand = new CsvExportCommand(ExecuteCsvExportCommand, CanExecuteCsvExportCommand);
-            ApplyFiltersCommand = new CsvExportCommand(ApplyFilters, CanExecuteApplyFiltersCommand);
-            ResetFiltersCommand = new CsvExportCommand(ResetFilters, CanExecuteResetFiltersCommand);
+            CsvExportCommand = new RelayCommand(ExecuteCsvExportCommand, CanExecuteCsvExportCommand);
+            ApplyFiltersCommand = new RelayCommand(ApplyFilters, CanExecuteApplyFiltersCommand);
+            ResetFiltersCommand = new RelayCommand(ResetFilters, CanExecuteResetFiltersCommand);
         }
         public ICommand CsvExportCommand { get; set; }
         public ICommand ApplyFiltersCommand { get; set; }

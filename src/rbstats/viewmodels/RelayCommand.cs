@@ -3,14 +3,14 @@ using System.Windows.Input;
 
 namespace ElteNo.rbstats.viewmodels
 {
-    class CsvExportCommand : ICommand
+    class RelayCommand : ICommand
     {
         #region ICommand Members  
 
         private readonly Action<object> _execute;
         private readonly Func<object, bool> _canExecute;
 
-        public CsvExportCommand(Action<object> execute, Func<object, bool> canExecute = null) {
+        public RelayCommand(Action<object> execute, Func<object, bool> canExecute = null) {
             _execute = execute ?? throw new ArgumentNullException(nameof(execute));
             _canExecute = canExecute;
         }
