@@ -79,7 +79,7 @@ namespace MpLibGeneralRevit
     }
 
     //---------------------------------------------
-    // Panel (2)
+    // Panel
     //---------------------------------------------
     public class MpPanel
     {
@@ -140,8 +140,7 @@ namespace MpLibGeneralRevit
         /// </summary>
         public MpStackedItems StackPushButton()
         {
-            var stackedPushButton = new MpStackedItems(this); 
-            return stackedPushButton;
+            return new MpStackedItems(this);
         }
         public MpPullDownItems PullDownButton(
             string Text,
@@ -153,8 +152,7 @@ namespace MpLibGeneralRevit
         
             bool IsVisibleInFamily = true)
         {
-            var pullDownButton = new MpPullDownItems(this,Text, ToolTip, LongDescription,Image, LargeImage, ContextualHelp, IsVisibleInFamily); 
-            return pullDownButton;
+            return new MpPullDownItems(this,Text, ToolTip, LongDescription,Image, LargeImage, ContextualHelp, IsVisibleInFamily);
         }
         public MpSplitButtonItems SplitButton(
             string Text,
@@ -165,8 +163,7 @@ namespace MpLibGeneralRevit
             string ContextualHelp,
             bool IsVisibleInFamily = true)
         {
-            var splitButton = new MpSplitButtonItems(this, Text, ToolTip, LongDescription, Image, LargeImage, ContextualHelp, IsVisibleInFamily); 
-            return splitButton;
+            return new MpSplitButtonItems(this, Text, ToolTip, LongDescription, Image, LargeImage, ContextualHelp, IsVisibleInFamily);
         }
         private RibbonPanel Create()
         {
@@ -358,7 +355,7 @@ namespace MpLibGeneralRevit
     }
 
     //---------------------------------------------
-    // PushButton (3.1)
+    // PushButton
     //---------------------------------------------
     public class MpPushButton : MpRibbonItem
     {
@@ -433,14 +430,13 @@ namespace MpLibGeneralRevit
         {            
             // Stores the created item before SetVisible, since the visibility handler toggles
             // ribbonItem.
-            var RibbonItem = Panel.ribbonPanel.AddItem(this.ribbonItemData);
-            this.ribbonItem = RibbonItem;
+            this.ribbonItem = Panel.ribbonPanel.AddItem(this.ribbonItemData);
             SetVisible();
         }
     }
 
     //---------------------------------------------
-    // Stacked (up to 3) PushButton (3.2)
+    // Stacked (up to 3) PushButton
     //---------------------------------------------
     public class MpStackedItems
     {
@@ -507,7 +503,7 @@ namespace MpLibGeneralRevit
     }
 
     //---------------------------------------------
-    // PullDown Buttons with PushButtons (3.3)
+    // PullDown Buttons with PushButtons
     //---------------------------------------------
     public class MpPullDownItems : MpRibbonItem
     {
@@ -604,7 +600,7 @@ namespace MpLibGeneralRevit
     }
 
     //---------------------------------------------
-    // SplitButton with PushButtons (3.4)
+    // SplitButton with PushButtons
     //---------------------------------------------
     public class MpSplitButtonItems : MpRibbonItem
     {
