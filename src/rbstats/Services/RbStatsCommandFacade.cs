@@ -19,15 +19,14 @@ namespace ElteNo.rbstats.Services
         public Result FindLastExecute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             UIApplication uiApp = commandData.Application;
-            UIDocument uIDocument = uiApp.ActiveUIDocument;
-            Document uiDocumentDocument = uIDocument.Document;
-            View curView = uIDocument.ActiveGraphicalView;
+            UIDocument uidoc = uiApp.ActiveUIDocument;
+            Document doc = uidoc.Document;
             FindLastModel last = new FindLastModel();
-            if (uiDocumentDocument.PathName == null)
+            if (doc.PathName == null)
             {
                 return Result.Cancelled;
             }
-            string error = CanStart(uiDocumentDocument);
+            string error = CanStart(doc);
             if (!string.IsNullOrEmpty(error))
             {
                 message = error;
@@ -35,18 +34,18 @@ namespace ElteNo.rbstats.Services
             }
             DateTime dateFrom = DateTime.Now - TimeSpan.FromDays(60);
             DateTime dateTo = DateTime.Now;
-            string modelPath = ModelPathUtils.ConvertModelPathToUserVisiblePath(uiDocumentDocument.GetWorksharingCentralModelPath());
-            List<ElementModifyInfo> rBStatsData = new List<ElementModifyInfo>();
+            string modelPath = ModelPathUtils.ConvertModelPathToUserVisiblePath(doc.GetWorksharingCentralModelPath());
+            List<ElementModifyInfo> rbStatsData = new List<ElementModifyInfo>();
             try
             {
-                rBStatsData = RbStatsHelper.GetStatsData(modelPath, uiDocumentDocument.WorksharingCentralGUID.ToString());
+                rbStatsData = RbStatsHelper.GetStatsData(modelPath, doc.WorksharingCentralGUID.ToString());
             }
             catch (Exception ex)
             {
                 message = ex.Message;
                 return Result.Failed;
             }
-            if (rBStatsData == null || rBStatsData.Count == 0)
+            if (rbStatsData == null || rbStatsData.Count == 0)
             {
                 TaskDialog td = new TaskDialog("Внимание")
                 {
@@ -71,7 +70,7 @@ namespace ElteNo.rbstats.Services
                 }
                 try
                 {
-                    rBStatsData = RbStatsHelper.GetAndUpdateStatsData(modelPath, uiDocumentDocument.WorksharingCentralGUID.ToString(), dateFrom, dateTo);
+                    rbStatsData = RbStatsHelper.GetAndUpdateStatsData(modelPath, doc.WorksharingCentralGUID.ToString(), dateFrom, dateTo);
                 }
                 catch (Exception ex)
                 {
@@ -85,9 +84,9 @@ namespace ElteNo.rbstats.Services
             wi.Show();
 
             string infoText = "Данные не загружены";
-            if (rBStatsData.Count != 0)
+            if (rbStatsData.Count != 0)
             {
-                infoText = $"Загружены данные с {rBStatsData.Min(s => s.TimeStamp)} по {rBStatsData.Max(s => s.TimeStamp)}.";
+                infoText = $"Загружены данные с {rbStatsData.Min(s => s.TimeStamp)} по {rbStatsData.Max(s => s.TimeStamp)}.";
             }
             last.InfoText = infoText;
             last.InfoText2 = "Для изменения воспользуйтесь командой \"Обновить данные\"";
@@ -97,7 +96,7 @@ namespace ElteNo.rbstats.Services
                 try
                 {
                     ElementMulticategoryFilter emf = new ElementMulticategoryFilter(ParameterFilterUtilities.GetAllFilterableCategories());
-                    r = uIDocument.Selection.PickObject(ObjectType.Element, new SelectionFilterByElementFilter(emf, null), "Выберите объект в модели");
+                    r = uidoc.Selection.PickObject(ObjectType.Element, new SelectionFilterByElementFilter(emf, null), "Выберите объект в модели");
                     if (exit)
                     {
                         break;
@@ -107,12 +106,12 @@ namespace ElteNo.rbstats.Services
                 {
                     continue;
                 }
-                Element? modelEl = uiDocumentDocument.GetElement(r);
+                Element modelEl = doc.GetElement(r);
                 if (modelEl == null)
                 {
                     continue;
                 }
-                List<ElementModifyInfo> el = rBStatsData.Where(s => s.ElementUniqueId == modelEl!.UniqueId).OrderByDescending(s => s.TimeStamp).ToList();
+                List<ElementModifyInfo> el = rbStatsData.Where(s => s.ElementUniqueId == modelEl.UniqueId).OrderByDescending(s => s.TimeStamp).ToList();
                 if (el.Count > 10)
                 {
                     el = el.Take(10).ToList();
@@ -143,20 +142,19 @@ namespace ElteNo.rbstats.Services
         public Result GetStatsInfoExecute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             UIApplication uiApp = commandData.Application;
-            UIDocument uIDocument = uiApp.ActiveUIDocument;
-            Document uiDocumentDocument = uIDocument.Document;
-            View curView = uIDocument.ActiveGraphicalView;
-            if (uiDocumentDocument.PathName == null)
+            UIDocument uidoc = uiApp.ActiveUIDocument;
+            Document doc = uidoc.Document;
+            if (doc.PathName == null)
             {
                 return Result.Cancelled;
             }
-            string error = CanStart(uiDocumentDocument);
+            string error = CanStart(doc);
             if (!string.IsNullOrEmpty(error))
             {
                 message = error;
                 return Result.Cancelled;
             }
-            string modelPath = ModelPathUtils.ConvertModelPathToUserVisiblePath(uiDocumentDocument.GetWorksharingCentralModelPath());
+            string modelPath = ModelPathUtils.ConvertModelPathToUserVisiblePath(doc.GetWorksharingCentralModelPath());
             DateTime dateFrom = DateTime.Now - TimeSpan.FromDays(60);
             DateTime dateTo = DateTime.Now;
             TaskDialog td = new TaskDialog("Внимание")
@@ -196,24 +194,23 @@ namespace ElteNo.rbstats.Services
         public Result StatsReportExecute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             UIApplication uiApp = commandData.Application;
-            UIDocument uIDocument = uiApp.ActiveUIDocument;
-            Document uiDocumentDocument = uIDocument.Document;
-            View curView = uIDocument.ActiveGraphicalView;
-            if (uiDocumentDocument.PathName == null)
+            UIDocument uidoc = uiApp.ActiveUIDocument;
+            Document doc = uidoc.Document;
+            if (doc.PathName == null)
             {
                 return Result.Cancelled;
             }
-            string error = CanStart(uiDocumentDocument);
+            string error = CanStart(doc);
             if (!string.IsNullOrEmpty(error))
             {
                 message = error;
                 return Result.Cancelled;
             }
-            string modelPath = ModelPathUtils.ConvertModelPathToUserVisiblePath(uiDocumentDocument.GetWorksharingCentralModelPath());
+            string modelPath = ModelPathUtils.ConvertModelPathToUserVisiblePath(doc.GetWorksharingCentralModelPath());
             List<ElementModifyInfo> allData = new List<ElementModifyInfo>();
             try
             {
-                allData = RbStatsHelper.GetStatsData(modelPath, uiDocumentDocument.WorksharingCentralGUID.ToString());
+                allData = RbStatsHelper.GetStatsData(modelPath, doc.WorksharingCentralGUID.ToString());
             }
             catch (Exception ex)
             {
@@ -248,7 +245,7 @@ namespace ElteNo.rbstats.Services
                 }
                 try
                 {
-                    allData = RbStatsHelper.GetAndUpdateStatsData(modelPath, uiDocumentDocument.WorksharingCentralGUID.ToString(), dtFrom, dtTo);
+                    allData = RbStatsHelper.GetAndUpdateStatsData(modelPath, doc.WorksharingCentralGUID.ToString(), dtFrom, dtTo);
                 }
                 catch (Exception ex)
                 {
