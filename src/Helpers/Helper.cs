@@ -30,7 +30,7 @@ namespace ElteNo.Helpers
             string mess = $"{programId}::{Environment.NewLine}{message} {Environment.NewLine}{Environment.UserDomainName}:{Environment.UserName}:{Environment.MachineName}";
             string url = $"https://api.telegram.org/bot{tgBotId}/sendMessage?chat_id={tgChatId}&text={Uri.EscapeDataString(mess)}";
             using HttpClient cl = new HttpClient();
-            HttpResponseMessage response = await cl.GetAsync(url);
+            await cl.GetAsync(url);
 
         }
         public static async void SendTgLog(Exception ex)

@@ -14,8 +14,6 @@ namespace ElteNo.rbstats.Commands
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            var doc = commandData.Application.ActiveUIDocument.Document;
-
             return new checkRs.Commands.CheckRSCommand().Execute(commandData, ref message, elements);
         }
 

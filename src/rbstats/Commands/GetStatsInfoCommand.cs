@@ -13,9 +13,6 @@ namespace ElteNo.rbstats.Commands
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            UIApplication uiapp = commandData.Application;
-            UIDocument uidoc = uiapp.ActiveUIDocument;
-            Document doc = uidoc.Document;
             IRbStatsCommandFacade command = RbstatsIoCContainer.Instance.Resolve<IRbStatsCommandFacade>();
             return command.GetStatsInfoExecute(commandData,ref message, elements);
         }

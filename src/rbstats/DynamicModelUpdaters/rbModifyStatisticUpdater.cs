@@ -43,7 +43,6 @@ namespace ElteNo.rbstats.DynamicModelUpdaters
         public void Execute(UpdaterData data)
         {
             Document doc = data.GetDocument();
-            var app = doc.Application;
 
 
             if (doc is null)
@@ -74,7 +73,6 @@ namespace ElteNo.rbstats.DynamicModelUpdaters
                     string time = dt.ToString("yyyy-MM-dd HH:mm:ss");
                     string modelPath = doc.GetModelFilePath();
                     string modelId = doc.WorksharingCentralGUID.ToString();
-                    string revitVersion = $"{doc.Application.SubVersionNumber}::{doc.Application.VersionBuild}";
                     List<ElementModifyInfo> addedInfos = added.Select(s => new ElementModifyInfo(doc, modelPath, modelId, s, time, ElementStatusEnum.Add)).ToList();
                     List<ElementModifyInfo> deletedInfos = deleted.Select(s => new ElementModifyInfo(doc, modelPath, modelId, s, time, ElementStatusEnum.Delete)).ToList();
                     List<ElementModifyInfo> modifiedInfos = modified.Select(s => new ElementModifyInfo(doc, modelPath, modelId, s, time, ElementStatusEnum.Modify)).ToList();
@@ -83,7 +81,7 @@ namespace ElteNo.rbstats.DynamicModelUpdaters
                     modifiedInfos.ForEach(s => ElementModifyStatistic.ElementModifyStatistic.ModifiedElements.Add(s));
 
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
             });

@@ -65,8 +65,7 @@ namespace ElteNo.rbstats.ElementModifyStatistic
                     if (typeId != null && typeId != Autodesk.Revit.DB.ElementId.InvalidElementId)
                     {
                         var type = el.Document.GetElement(typeId);
-                        var typeTypeName = type.Name;
-                        typeName = typeTypeName + "::" + el.Name;
+                        typeName = type.Name + "::" + el.Name;
                     }
 
                     ElementType = typeName;

@@ -253,7 +253,7 @@ namespace ElteNo.rbstats.viewmodels
             {
                 if (Equals(_ChartByDateLabels, value))
                     return;
-                _ChartByDateLabels = value; ;
+                _ChartByDateLabels = value;
                 OnPropertyChanged(nameof(ChartByDateLabels));
             }
         }
