@@ -347,13 +347,13 @@ namespace ElteNo.rbstats.viewmodels
             ChartByUsersSeriesCollection = new SeriesCollection();
             foreach (var model in models)
             {
-                var dump = dataUsersByModel.First(s => s.model == model);
+                var modelData = dataUsersByModel.First(s => s.model == model);
 
                 var UsersValues = new List<int>();
                 foreach (var user in users)
                 {
                     var value = 0;
-                    var data = dump.users.FirstOrDefault(s => s.user == user);
+                    var data = modelData.users.FirstOrDefault(s => s.user == user);
                     if (data != null)
                     {
                         value = data.count;
@@ -368,13 +368,13 @@ namespace ElteNo.rbstats.viewmodels
             ChartByDateSeriesCollection = new SeriesCollection();
             foreach (var model in models)
             {
-                var dump = dataDateByModel.First(s => s.model == model);
+                var modelData = dataDateByModel.First(s => s.model == model);
 
                 var DateValues = new List<int>();
                 foreach (var date in ChartByDateLabels)
                 {
                     var value = 0;
-                    var data = dump.dates.FirstOrDefault(s => s.date == date);
+                    var data = modelData.dates.FirstOrDefault(s => s.date == date);
                     if (data != null)
                     {
                         value = data.count;
